@@ -591,7 +591,7 @@ namespace CANEthernet_Flash_Tool
         {
             try
             {
-                if (tb_ver.Text == null)
+                if (string.IsNullOrEmpty(tb_ver.Text))
                     throw new Exception("The protocol version cannot be empty!");
 
                 // Only 1 to 254 is accepted. The value is stored as two uppercase hex digits, e.g.
