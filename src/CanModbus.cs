@@ -185,7 +185,7 @@ namespace CANEthernet_Flash_Tool
                         // they are still empty at this point.
                         if (Title[j] == "Length（bits）")
                         {
-                            if(RegisterAmount1.Contains(dataRow["Rx_Start_Bit"].ToString()))
+                            if(RegisterAmount1.Contains(dataRow["Rx_CANID"].ToString()))
                             {
                                 // RegisterStartAddress1, RegisterAmount1 and dt.Rows grow
                                 // together, one entry per accepted row, so index k refers to the
@@ -202,7 +202,7 @@ namespace CANEthernet_Flash_Tool
                                 }
                             }
                             RegisterStartAddress1.Add(dataRow["RegisterStartAddress"].ToString());
-                            RegisterAmount1.Add(dataRow["Length（bit）"].ToString());
+                            RegisterAmount1.Add(dataRow["Rx_CANID"].ToString());
                         }
                         #endregion
 

@@ -64,9 +64,25 @@ namespace CANEthernet_Flash_Tool.Tests
         public void ReadersRefuseARepeatedRow()
         {
             Table table = new Table();
-            table.Tx.Add((string[])table.Tx[0].Clone());
+            table.Rx.Add((string[])table.Rx[0].Clone());
             string path = table.Save(".xls");
+            Assert.Equal("Modbus_CAN_Rx:第6行的RegisterStartAddress数据与第4行的重复", Assert.Throws<Exception>(() => Table.Package(path)).Message);
+
+            table = new Table();
+            table.Tx.Add((string[])table.Tx[0].Clone());
+            path = table.Save(".xls");
             Assert.Equal("Modbus_CAN_Tx:第6行的RegisterAmount数据与第4行的重复", Assert.Throws<Exception>(() => Table.Package(path)).Message);
+        }
+
+        [Fact]
+        public void RxRowsThatDifferOnlyInRxStartBitLoad()
+        {
+            Table table = new Table();
+            string[] row = (string[])table.Rx[0].Clone();
+            row[13] = "1";
+            table.Rx.Add(row);
+
+            Assert.Equal(28 + 3 * 72 + 2 * 70, Table.Package(table.Save(".xls")).Length / 2);
         }
 
         [Fact]
