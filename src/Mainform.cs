@@ -629,9 +629,12 @@ namespace CANEthernet_Flash_Tool
                     {
                         if (File.Exists(file.SafeFileName))
                         {
-                            File.Delete(file.FileName);
-                            File.Move(file.SafeFileName, file.FileName);
-                            File.Delete(file.SafeFileName);
+                            if (!string.Equals(Path.GetFullPath(file.SafeFileName), Path.GetFullPath(file.FileName), StringComparison.OrdinalIgnoreCase))
+                            {
+                                File.Delete(file.FileName);
+                                File.Move(file.SafeFileName, file.FileName);
+                                File.Delete(file.SafeFileName);
+                            }
                             break;
                         }
                         DestFile(file);
@@ -854,7 +857,9 @@ namespace CANEthernet_Flash_Tool
         public static void DestFile(OpenFileDialog file)
         {
             string newFileName = file.SafeFileName;
-            System.IO.File.Copy(file.FileName, newFileName, true);
+            // A table that already lies in the working directory is its own copy.
+            if (!string.Equals(Path.GetFullPath(newFileName), Path.GetFullPath(file.FileName), StringComparison.OrdinalIgnoreCase))
+                System.IO.File.Copy(file.FileName, newFileName, true);
             string path = "";
             if (file.SafeFileName.Contains("xlsx"))
             {

@@ -95,6 +95,56 @@ namespace CANEthernet_Flash_Tool.Tests
             Assert.Equal("密码错误 或 不需要输入密码", Assert.Throws<Exception>(() => Table.Package(plain)).Message);
         }
 
+        /// <summary>
+        /// Clicks "Load Excel" on the form and answers the file dialog with the path.
+        /// </summary>
+        private static void LoadExcel(mainForm form, string path)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f != form);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = path;
+                dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+            };
+            timer.Start();
+            form.Controls.OfType<Button>().First(b => b.Name == "btn_load").PerformClick();
+        }
+
+        [Fact]
+        public void LoadExcelTakesATableFromAnotherFolderOrTheWorkingOneAndKeepsIt()
+        {
+            string working = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            try
+            {
+                using (mainForm form = new mainForm())
+                {
+                    form.Show();
+                    string other = new Table().Save(".xls");
+                    string here = Path.Combine(Environment.CurrentDirectory, "Here" + Path.GetFileName(other));
+                    File.Copy(other, here);
+                    foreach (string path in new[] { other, here })
+                    {
+                        byte[] before = File.ReadAllBytes(path);
+                        LoadExcel(form, path);
+
+                        Assert.Equal(path, form.Controls.OfType<TextBox>().First(t => t.Name == "tb_path").Text);
+                        Assert.Equal("312", form.Controls.OfType<Label>().First(l => l.Name == "lb_length").Text);
+                        Assert.Equal(before, File.ReadAllBytes(path));
+                    }
+                    File.Delete(here);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = working;
+            }
+        }
+
         [Fact]
         public void LoggerWritesToolErrorAndSerialNumberFiles()
         {
