@@ -105,7 +105,7 @@ namespace CANEthernet_Flash_Tool
                     bw.DoWork += new DoWorkEventHandler(bw_DoWork);
                 else
                 {
-                    btn_can.Enabled = false;
+                    btn_can.Enabled = cb_canbaudrate.Enabled = false;
                     bw.DoWork += new DoWorkEventHandler(bw_DoWorkCAN);
                 }
                 bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunWorkerCompleted);
@@ -124,7 +124,7 @@ namespace CANEthernet_Flash_Tool
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             timer1.Stop();
-            btn_can.Enabled = true;
+            btn_can.Enabled = cb_canbaudrate.Enabled = true;
             if (result)
             {
                 lb_result.Text = "PASS";

@@ -50,6 +50,11 @@ namespace CANEthernet_Flash_Tool.Tests
         private string Flash()
         {
             Get<Button>("btn_start").PerformClick();
+            return Finish();
+        }
+
+        private string Finish()
+        {
             DateTime deadline = DateTime.Now.AddSeconds(60);
             while (!Get<Button>("btn_load").Enabled && DateTime.Now < deadline)
             {
@@ -88,7 +93,11 @@ namespace CANEthernet_Flash_Tool.Tests
             string version = ("V" + Guid.NewGuid().ToString("N")).Substring(0, 16);
             Load(version);
 
-            Assert.Equal("PASS", Flash());
+            Get<Button>("btn_start").PerformClick();
+            // The bit rate cannot be changed under a running flash.
+            Assert.False(Get<ComboBox>("cb_canbaudrate").Enabled);
+            Assert.Equal("PASS", Finish());
+            Assert.True(Get<ComboBox>("cb_canbaudrate").Enabled);
             Assert.Equal(Color.Green, Get<Label>("lb_result").ForeColor);
             Assert.Equal(100, Get<ProgressBar>("progressBar1").Value);
             Assert.Contains("Verification succeeded.", Get<RichTextBox>("rtb_log").Text);
