@@ -49,7 +49,7 @@ namespace CANEthernet_Flash_Tool
             keys=new Dictionary<int, int>();
             DataTable dt = new DataTable();
             IWorkbook workbook;//EXCEL的工作簿
-            FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);//文件流
+            MemoryStream fs = new MemoryStream(File.ReadAllBytes(filePath));//文件流
             ISheet sheet = null;//EXCEL的工作表
             IRow SheetRow1 = null;//EXCEL工作表中的项目行
             string[] Title;//存储项目行项目
@@ -212,7 +212,7 @@ namespace CANEthernet_Flash_Tool
                             case ("RegisterStartAddress"):
                                 dataRow[Title[j]] = dataRow[Title[j]].ToString().Replace("0x", "").Replace(" ", "");
 
-                                Boolean bIsHexR = Regex.IsMatch(dataRow[Title[j]].ToString(), "[A-Fa-f0-9]+$");
+                                Boolean bIsHexR = Regex.IsMatch(dataRow[Title[j]].ToString(), "^[A-Fa-f0-9]+$");
                                 // After "0x" and spaces are removed, the address must be exactly 4
                                 // characters, which is a 2-byte register address such as "0x00 10"
                                 // → "0010".
@@ -385,7 +385,7 @@ namespace CANEthernet_Flash_Tool
                                 // is 4 bytes in the output record.
                                 if (dataRow[Title[j]].ToString().Length == 8)
                                 {
-                                    Boolean bIsHex = Regex.IsMatch(dataRow[Title[j]].ToString(), "[A-Fa-f0-9]+$");
+                                    Boolean bIsHex = Regex.IsMatch(dataRow[Title[j]].ToString(), "^[A-Fa-f0-9]+$");
                                     if (!bIsHex)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须为16进制");
                                 }
@@ -399,7 +399,7 @@ namespace CANEthernet_Flash_Tool
                             #region Data_Init
                             case ("Data_Init"):
                                 dataRow[Title[j]] = dataRow[Title[j]].ToString().Replace("0x", "").Replace(" ", "");
-                                Boolean bIsHex12 = Regex.IsMatch(dataRow[Title[j]].ToString(), "[A-Fa-f0-9]+$");
+                                Boolean bIsHex12 = Regex.IsMatch(dataRow[Title[j]].ToString(), "^[A-Fa-f0-9]+$");
                                 if (!bIsHex12)
                                     throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须为16进制");
                                 break;
@@ -476,7 +476,7 @@ namespace CANEthernet_Flash_Tool
             txCount = 0;
             TxList = new List<string>();
             IWorkbook workbook;//EXCEL的工作簿
-            FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);//文件流
+            MemoryStream fs = new MemoryStream(File.ReadAllBytes(filePath));//文件流
             ISheet sheet = null;//EXCEL的工作表
             IRow SheetRow1 = null;//EXCEL工作表中的项目行
             string[] Title;//存储项目行项目
@@ -574,7 +574,7 @@ namespace CANEthernet_Flash_Tool
                         if (TitleList1.Contains(Title[j]))//TitleList中不包含空值
                             dataRow[Title[j]] = row.GetCell(j).ToString().Trim();//写正常数据
                         else
-                            dataRow[Title[j]] = row.GetCell(j+1).ToString();
+                            dataRow[Title[j]] = row.GetCell(j+1) + "";
                     }
                     catch
                     {
@@ -612,7 +612,7 @@ namespace CANEthernet_Flash_Tool
                             case ("RegisterStartAddress"):
                                 dataRow[Title[j]] = dataRow[Title[j]].ToString().Replace("0x", "").Replace(" ", "");
 
-                                Boolean bIsHexT = Regex.IsMatch(dataRow[Title[j]].ToString(), "[A-Fa-f0-9]+$");
+                                Boolean bIsHexT = Regex.IsMatch(dataRow[Title[j]].ToString(), "^[A-Fa-f0-9]+$");
                                 if (dataRow[Title[j]].ToString().Length == 4)
                                 {
                                     if (!bIsHexT)
@@ -706,7 +706,7 @@ namespace CANEthernet_Flash_Tool
 
                                 if (dataRow[Title[j]].ToString().Length == 8)
                                 {
-                                    Boolean bIsHex = Regex.IsMatch(dataRow[Title[j]].ToString(), "[A-Fa-f0-9]+$");
+                                    Boolean bIsHex = Regex.IsMatch(dataRow[Title[j]].ToString(), "^[A-Fa-f0-9]+$");
                                     if (!bIsHex)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须为16进制");
                                 }
@@ -729,7 +729,7 @@ namespace CANEthernet_Flash_Tool
                             #region Data_Init
                             case ("Data_Init"):
                                 dataRow[Title[j]] = dataRow[Title[j]].ToString().Replace("0x", "").Replace(" ", "");
-                                Boolean bIsHex12 = Regex.IsMatch(dataRow[Title[j]].ToString(), "[A-Fa-f0-9]+$");
+                                Boolean bIsHex12 = Regex.IsMatch(dataRow[Title[j]].ToString(), "^[A-Fa-f0-9]+$");
                                 if (!bIsHex12)
                                     throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须为16进制");
                                 break;
@@ -852,7 +852,7 @@ namespace CANEthernet_Flash_Tool
             {
                 DataRow dr_Rx = dt_Rx.NewRow();
                 dr_Rx["Modbus_RegisterStartAddress"] = dr["RegisterStartAddress"].ToString().Replace("0x", "").Replace(" ", "");
-                dr_Rx["Modbus_RegisterAmount"] = Convert.ToInt16(dr["RegisterAmount"].ToString().Replace("0x", "").Replace(" ", ""));
+                dr_Rx["Modbus_RegisterAmount"] = (short)Convert.ToUInt16(dr["RegisterAmount"].ToString().Replace("0x", "").Replace(" ", ""));
                 dr_Rx["Modbus_MStartBit"] = Convert.ToByte(dr["Start_Bit"].ToString().Replace("0x", "").Replace(" ", ""));
                 dr_Rx["Modbus_Mlength"] = Convert.ToByte(dr["Length（bit）"].ToString().Replace("0x", "").Replace(" ", ""));
                 float ff = Convert.ToSingle(dr["Factor"].ToString().Replace("0x", "").Replace(" ", ""));
@@ -864,9 +864,10 @@ namespace CANEthernet_Flash_Tool
                 float f1 = Convert.ToSingle(dr["Ratiofactor"].ToString().Replace("0x", "").Replace(" ", ""))*10000;
                 float f2 = Convert.ToSingle(dr["Offset"].ToString().Replace("0x", "").Replace(" ", ""))*10000;
                 // The int columns hold the scaled value, so only inputs of about ±214748.3647 or
-                // less fit here. The reader's ±4294967295 check is wider than that.
-                dr_Rx["Modbus_Ratiofactor"] = (int)f1;
-                dr_Rx["Modbus_Offset"] = (int)f2;
+                // less fit here; a larger one, which the reader's ±4294967295 check lets through,
+                // throws OverflowException instead of storing a wrong value.
+                dr_Rx["Modbus_Ratiofactor"] = checked((int)f1);
+                dr_Rx["Modbus_Offset"] = checked((int)f2);
                 // Minimum and maximum use the same ×10000 scaling but are stored as long, so a
                 // value of 1000000 becomes 10000000000.
                 dr_Rx["Modbus_Minimum"] = (long)(Convert.ToSingle(dr["Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
@@ -874,16 +875,16 @@ namespace CANEthernet_Flash_Tool
                 dr_Rx["Rx_CAN_Channel"] = Convert.ToByte(dr["CAN_Channel"].ToString().Replace("0x", "").Replace(" ", ""));
                 dr_Rx["Rx_CANID"] = dr["Rx_CANID"].ToString().Replace("0x", "").Replace(" ", "");
                 dr_Rx["Rx_MUX"] = Convert.ToByte(dr["MUX"].ToString().Replace("0x", "").Replace(" ", ""));
-                dr_Rx["Rx_FLAG"] = Convert.ToInt16(dr["Flag"].ToString().Replace("0x", "").Replace(" ", ""));
+                dr_Rx["Rx_FLAG"] = (short)Convert.ToUInt16(dr["Flag"].ToString().Replace("0x", "").Replace(" ", ""));
                 // Data_Init is hex text and is parsed base 16. At most 16 hex digits fit in the
                 // 64-bit value.
                 dr_Rx["Rx_DATA0-7"] = Convert.ToInt64(dr["Data_Init"].ToString().Replace("0x", "").Replace(" ", ""), 16);
                 dr_Rx["Rx_Start_Bit"] = Convert.ToByte(dr["Rx_Start_Bit"].ToString().Replace("0x", "").Replace(" ", ""));
                 dr_Rx["Rx_Length"] = Convert.ToByte(dr["Length（bits）"].ToString().Replace("0x", "").Replace(" ", ""));
                 float rFF = ff * 10000;
-                dr_Rx["Rx_Factor"] = (int)rFF;
+                dr_Rx["Rx_Factor"] = checked((int)rFF);
                 float rF0 = f0 * 10000;
-                dr_Rx["Rx_Offset"] = (int)(rF0);
+                dr_Rx["Rx_Offset"] = checked((int)(rF0));
                 dr_Rx["Rx_Minimum"] = (long)(Convert.ToSingle(dr["Rx_Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
                 dr_Rx["Rx_Maximum"] = (long)(Convert.ToSingle(dr["Rx_Maximum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
                 dt_Rx.Rows.Add(dr_Rx);
@@ -921,14 +922,14 @@ namespace CANEthernet_Flash_Tool
             {
                 DataRow dr_Rx = dt_Tx.NewRow();
                 dr_Rx["Modbus_RegisterStartAddress"] = dr["RegisterStartAddress"].ToString().Replace("0x", "").Replace(" ", "");
-                dr_Rx["Modbus_RegisterAmount"] = Convert.ToInt16(dr["RegisterAmount"].ToString().Replace("0x", "").Replace(" ", ""));
+                dr_Rx["Modbus_RegisterAmount"] = (short)Convert.ToUInt16(dr["RegisterAmount"].ToString().Replace("0x", "").Replace(" ", ""));
 
                 float ff = Convert.ToSingle(dr["Factor"].ToString().Replace("0x", "").Replace(" ", ""));
                 float f0 = Convert.ToSingle(dr["Tx_Offset"].ToString().Replace("0x", "").Replace(" ", ""));
                 float f1 = Convert.ToSingle(dr["Ratiofactor"].ToString().Replace("0x", "").Replace(" ", ""))*10000;
                 float f2 = Convert.ToSingle(dr["Offset"].ToString().Replace("0x", "").Replace(" ", ""))*10000;
-                dr_Rx["Modbus_Ratiofactor"] = (int)f1;
-                dr_Rx["Modbus_Offset"] = (int)f2;
+                dr_Rx["Modbus_Ratiofactor"] = checked((int)f1);
+                dr_Rx["Modbus_Offset"] = checked((int)f2);
                 dr_Rx["Modbus_Minimum"] = (long)(Convert.ToSingle(dr["Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
                 dr_Rx["Modbus_Maximum"] = (long)(Convert.ToSingle(dr["Maximum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
                 dr_Rx["Tx_CAN_Channel"] = Convert.ToByte(dr["CAN_Channel"].ToString().Replace("0x", "").Replace(" ", ""));
@@ -937,9 +938,9 @@ namespace CANEthernet_Flash_Tool
                 dr_Rx["Tx_Start_Bit"] = Convert.ToByte(dr["Start_Bit"].ToString().Replace("0x", "").Replace(" ", ""));
                 dr_Rx["Tx_Length"] = Convert.ToByte(dr["Length（bit）"].ToString().Replace("0x", "").Replace(" ", ""));
                 float rFF = ff * 10000;
-                dr_Rx["Tx_Factor"] = (int)rFF;
+                dr_Rx["Tx_Factor"] = checked((int)rFF);
                 float rF0 = f0 * 10000;
-                dr_Rx["Tx_Offset"] = (int)(rF0);
+                dr_Rx["Tx_Offset"] = checked((int)(rF0));
                 // The text is stored in an int column, so the DataTable converts it. Non-numeric
                 // text throws here.
                 dr_Rx["Tx_TxMethod"] = dr["TxMethod"].ToString().Replace("0x", "").Replace(" ", "");
@@ -1015,7 +1016,7 @@ namespace CANEthernet_Flash_Tool
                 int reverse5 = Convert.ToInt32(dr["Tx_Offset"]);
                 sb_RX.Append(reverse5.ToString("X8"));
                 sb_RX.Append(Convert.ToByte(dr["Tx_TxMethod"]).ToString("X2"));
-                sb_RX.Append(Convert.ToInt16(dr["Tx_CycleTime"]).ToString("X4"));
+                sb_RX.Append(Convert.ToUInt16(dr["Tx_CycleTime"]).ToString("X4"));
                 sb_RX.Append(Convert.ToInt64(dr["Tx_Minimum"]).ToString("X16"));
                 sb_RX.Append(Convert.ToInt64(dr["Tx_Maximum"]).ToString("X16"));
             }
