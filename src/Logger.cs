@@ -35,8 +35,8 @@ namespace CANEthernet_Flash_Tool
             {
                 Directory.CreateDirectory(optPath);
             }
-            // The date is fixed when the constructor runs, so a session past midnight keeps
-            // writing to the previous day's file, e.g. 20240101.log.
+            // The date in these names is that of the constructor's day; WriteLog and
+            // WriteErrorLog write to the file of the day they run, e.g. 20240101.log.
             logFilePath = Path.Combine(optPath, DateTime.Now.ToString("yyyyMMdd") + ".log");
             ErrologFilePath = Path.Combine(optPath, "Error" + DateTime.Now.ToString("yyyyMMdd") + ".log");
         }
@@ -87,11 +87,11 @@ namespace CANEthernet_Flash_Tool
         {
             try
             {
-                // If logFilePath was never set (only Logger(sn) ran), the constructor throws and
-                // the catch drops the message.
-                using (StreamWriter vw = new StreamWriter(logFilePath, true))
+                // If logFilePath was never set (only Logger(sn) ran), Path.Combine throws and the
+                // catch drops the message.
+                using (StreamWriter vw = new StreamWriter(Path.Combine(Path.GetDirectoryName(logFilePath), DateTime.Now.ToString("yyyyMMdd") + ".log"), true))
                 {
-                    vw.WriteLine(DateTime.Now.ToString() + " " + logMsg);
+                    vw.WriteLine(DateTime.Now.ToString() + " " + level + " " + logMsg);
                 }
             }
             catch { }
@@ -104,9 +104,9 @@ namespace CANEthernet_Flash_Tool
         {
             try
             {
-                using (StreamWriter vw = new StreamWriter(ErrologFilePath, true))
+                using (StreamWriter vw = new StreamWriter(Path.Combine(Path.GetDirectoryName(ErrologFilePath), "Error" + DateTime.Now.ToString("yyyyMMdd") + ".log"), true))
                 {
-                    vw.WriteLine(DateTime.Now.ToString() + " " + logMsg);
+                    vw.WriteLine(DateTime.Now.ToString() + " " + level + " " + logMsg);
                 }
             }
             catch { }
@@ -118,8 +118,7 @@ namespace CANEthernet_Flash_Tool
         /// </summary>
         public void VerboseLog(string logMsg)
         {
-            // The level is passed but WriteLog does not write it, so all these helpers produce
-            // identical lines in the same daily file.
+            // WriteLog writes the level after the time, so these helpers' lines differ only in it.
             WriteLog(LogLevel.Verbose, logMsg);
         }
 

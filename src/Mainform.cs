@@ -581,7 +581,7 @@ namespace CANEthernet_Flash_Tool
                 rtb_log.ScrollToCaret();
 
                 Logger writelog = new Logger();
-                writelog.WriteLog(LogLevel.Info, strMsg);
+                writelog.WriteLog(level, strMsg);
             }
         }
         #endregion
