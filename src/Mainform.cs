@@ -27,6 +27,7 @@ namespace CANEthernet_Flash_Tool
         bool result = false;
         SerialPort sp = null;
         string StrReceiveData = string.Empty;
+        readonly object ReceiveLock = new object();
 
         private enum ErrorCode
         {
@@ -340,7 +341,8 @@ namespace CANEthernet_Flash_Tool
                 byte[] RecBuff = new byte[ReceiveLenth];
                 sp.Read(RecBuff, 0, ReceiveLenth);
                 string ReceiveStr = BitConverter.ToString(RecBuff).Replace("-", "").ToLower();
-                StrReceiveData += ReceiveStr;
+                lock (ReceiveLock)
+                    StrReceiveData += ReceiveStr;
             }
             catch (Exception)
             {
@@ -394,7 +396,8 @@ namespace CANEthernet_Flash_Tool
         private int CountSize(string senddata, string readjudge)
         {
             sp.DiscardInBuffer(); //清除串口接收缓冲区数据
-            StrReceiveData = string.Empty;
+            lock (ReceiveLock)
+                StrReceiveData = string.Empty;
             // The frame is built by hand here instead of through CreateHostFrame. The layout is 0D
             // 05 20 F0, a length of 000B (11 data bytes), the data, then the XOR over the 14 bytes
             // from F0 to the end of the data, then 0D 0A.
@@ -434,7 +437,8 @@ namespace CANEthernet_Flash_Tool
         private void SendAndRead(string senddata, string readdata, string sucess, bool dim = false)
         {
             sp.DiscardInBuffer();//清除串口接收缓冲区数据
-            StrReceiveData = string.Empty;
+            lock (ReceiveLock)
+                StrReceiveData = string.Empty;
             // 创建一个自定义的主机帧
             byte[] FrameData = CreateHostFrame(0x20,0xF0, (UInt16)(senddata.Length / 2), HexStringToByteArray(senddata));
             InsertMsg("Transmission length (including header and trailer) : " + FrameData.Length.ToString(), LogLevel.Warn);
