@@ -633,7 +633,7 @@ namespace CANEthernet_Flash_Tool
                     {
                         if (File.Exists(file.SafeFileName))
                         {
-                            if (!string.Equals(Path.GetFullPath(file.SafeFileName), Path.GetFullPath(file.FileName), StringComparison.OrdinalIgnoreCase))
+                            if (!InWorkingDirectory(file))
                             {
                                 File.Delete(file.FileName);
                                 File.Move(file.SafeFileName, file.FileName);
@@ -862,7 +862,7 @@ namespace CANEthernet_Flash_Tool
         {
             string newFileName = file.SafeFileName;
             // A table that already lies in the working directory is its own copy.
-            if (!string.Equals(Path.GetFullPath(newFileName), Path.GetFullPath(file.FileName), StringComparison.OrdinalIgnoreCase))
+            if (!InWorkingDirectory(file))
                 System.IO.File.Copy(file.FileName, newFileName, true);
             string path = "";
             if (file.SafeFileName.Contains("xlsx"))
@@ -882,6 +882,11 @@ namespace CANEthernet_Flash_Tool
             process.Start();
             process.WaitForExit();
             process.Close();
+        }
+
+        private static bool InWorkingDirectory(OpenFileDialog file)
+        {
+            return string.Equals(Path.GetFullPath(file.SafeFileName), Path.GetFullPath(file.FileName), StringComparison.OrdinalIgnoreCase);
         }
         #endregion
 
