@@ -29,7 +29,7 @@ namespace CANEthernet_Flash_Tool
         /// list in OutPutHexString.
         /// </summary>
         const Int16 Tx_Length = 35 * 2;
-        public Dictionary<int, int> keys;//模式
+        public Dictionary<int, int> modeCounts;//模式
         public int txCount = 0;
         public List<string> TxList;
 
@@ -46,7 +46,7 @@ namespace CANEthernet_Flash_Tool
             "Rx_CANID","MUX","Flag","Data_Init","Rx_Start_Bit","Length（bits）","Factor",
             "Rx_Offset","Rx_Minimum","Rx_Maximum"};
             // Reset on every call, so the per-mode row limits apply to one sheet read only.
-            keys=new Dictionary<int, int>();
+            modeCounts=new Dictionary<int, int>();
             DataTable dt = new DataTable();
             IWorkbook workbook;//EXCEL的工作簿
             MemoryStream fs = new MemoryStream(File.ReadAllBytes(filePath));//文件流
@@ -140,8 +140,8 @@ namespace CANEthernet_Flash_Tool
             }
             #endregion
             rowCount = sheet.LastRowNum;
-            List<string> RegisterStartAddress1 = new List<string>();
-            List<string> RegisterAmount1 = new List<string>();
+            List<string> RegisterStartAddresses = new List<string>();
+            List<string> RxCanIds = new List<string>();
             #region 取出表的所有内容赋给dt
             // Data starts at row index 3, the fourth sheet row, just after the header row and the
             // row under it. Error messages use i + 1 to give the row number as seen in the sheet.
@@ -185,15 +185,15 @@ namespace CANEthernet_Flash_Tool
                         // they are still empty at this point.
                         if (Title[j] == "Length（bits）")
                         {
-                            if(RegisterAmount1.Contains(dataRow["Rx_CANID"].ToString()))
+                            if(RxCanIds.Contains(dataRow["Rx_CANID"].ToString()))
                             {
-                                // RegisterStartAddress1, RegisterAmount1 and dt.Rows grow
+                                // RegisterStartAddresses, RxCanIds and dt.Rows grow
                                 // together, one entry per accepted row, so index k refers to the
                                 // same earlier row in all three. The message adds 4 to k to turn
                                 // it into a sheet row number, so k = 0 is row 4.
-                                for (int k = 0; k < RegisterAmount1.Count; k++)
+                                for (int k = 0; k < RxCanIds.Count; k++)
                                 {
-                                    if (dataRow["Rx_CANID"].ToString() == RegisterAmount1[k] && dataRow["RegisterStartAddress"].ToString() == RegisterStartAddress1[k])
+                                    if (dataRow["Rx_CANID"].ToString() == RxCanIds[k] && dataRow["RegisterStartAddress"].ToString() == RegisterStartAddresses[k])
                                         if (dataRow["Rx_Start_Bit"].ToString() == dt.Rows[k]["Rx_Start_Bit"].ToString()
                                             && dataRow["Length（bits）"].ToString() == dt.Rows[k]["Length（bits）"].ToString()
                                             && dataRow["Start_Bit"].ToString() == dt.Rows[k]["Start_Bit"].ToString()
@@ -201,8 +201,8 @@ namespace CANEthernet_Flash_Tool
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的RegisterStartAddress数据与第" + (k + 1 + 3) + "行的重复");
                                 }
                             }
-                            RegisterStartAddress1.Add(dataRow["RegisterStartAddress"].ToString());
-                            RegisterAmount1.Add(dataRow["Rx_CANID"].ToString());
+                            RegisterStartAddresses.Add(dataRow["RegisterStartAddress"].ToString());
+                            RxCanIds.Add(dataRow["Rx_CANID"].ToString());
                         }
                         #endregion
 
@@ -238,10 +238,10 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0rr = double.Parse(dataRow[Title[j]].ToString());
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
                                     // A value that passed the digits-only pattern cannot be
                                     // negative, so only the upper bound of 65535 can fail here.
-                                    if (num0rr > 65535 || num0rr < -65535)
+                                    if (number > 65535 || number < -65535)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在-65535~65535");
                                 }
                                 break;
@@ -257,8 +257,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0Rr = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0Rr < 0)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number < 0)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须大于或等于0");
 
                                     #region 验证Start_Bit加Length（bit）需要在16以内
@@ -269,9 +269,9 @@ namespace CANEthernet_Flash_Tool
                                     // length 4 is accepted and start 12 with length 5 is rejected.
                                     if (Title[j].Contains("Length（bit）"))
                                     {
-                                        if (num0Rr + double.Parse(dataRow[Title[j - 1]].ToString()) > 16)
+                                        if (number + double.Parse(dataRow[Title[j - 1]].ToString()) > 16)
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j - 1] + "," + Title[j] + "之和必须在16以内");
-                                        if (num0Rr + double.Parse(dataRow[Title[j - 1]].ToString()) == 0)
+                                        if (number + double.Parse(dataRow[Title[j - 1]].ToString()) == 0)
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j - 1] + "," + Title[j] + "之和不能为0");
                                     }
                                     #endregion
@@ -288,25 +288,25 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0Rr = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0Rr > 255 || num0Rr < -255)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number > 255 || number < -255)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在-255~255");
 
 
-                                    int num0rR = int.Parse(dataRow[Title[j]].ToString());
+                                    int mode = int.Parse(dataRow[Title[j]].ToString());
 
 
                                     // Counts rows per MUX value, the mode. Mode 9 may have up to
                                     // 600 rows and every other mode up to 280; the row that goes
                                     // past the limit throws.
-                                    if (keys.ContainsKey(num0rR))
-                                        keys[num0rR]++;
+                                    if (modeCounts.ContainsKey(mode))
+                                        modeCounts[mode]++;
                                     else
-                                        keys.Add(num0rR, 1);
-                                    if (num0rR == 9 && keys[num0rR] > 600)//模式9条数
+                                        modeCounts.Add(mode, 1);
+                                    if (mode == 9 && modeCounts[mode] > 600)//模式9条数
                                         throw new Exception(sheet.SheetName + ":模式9的条数必须小于600");
-                                    if (num0rR != 9 && keys[num0rR] > 280)
-                                        throw new Exception(sheet.SheetName + ":模式" + num0rR + "的条数必须小于280");
+                                    if (mode != 9 && modeCounts[mode] > 280)
+                                        throw new Exception(sheet.SheetName + ":模式" + mode + "的条数必须小于280");
 
                                 }
                                 break;
@@ -326,8 +326,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0Rr = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0Rr > 4294967295 || num0Rr < -4294967295)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number > 4294967295 || number < -4294967295)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在-4294967295~4294967295");
                                 }
                                 break;
@@ -368,9 +368,9 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0 = double.Parse(dataRow[Title[j]].ToString());
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
                                     // Only channel 0 or 1 is accepted.
-                                    if (num0 < 0 || num0 > 1)
+                                    if (number < 0 || number > 1)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在0~1");
 
                                 }
@@ -415,8 +415,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0 = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0 < 0 || num0 > 64)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number < 0 || number > 64)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在0~64");
 
                                     #region 验证Start_Bit加Length需要在64以内
@@ -425,9 +425,9 @@ namespace CANEthernet_Flash_Tool
                                     // start 56 with length 8 is accepted.
                                     if (Title[j].Contains("Length（bits）"))
                                     {
-                                        if (num0 + double.Parse(dataRow[Title[j - 1]].ToString()) > 64)
+                                        if (number + double.Parse(dataRow[Title[j - 1]].ToString()) > 64)
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j - 1] + "," + Title[j] + "之和必须在64以内");
-                                        if (num0 + double.Parse(dataRow[Title[j - 1]].ToString()) == 0)
+                                        if (number + double.Parse(dataRow[Title[j - 1]].ToString()) == 0)
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j - 1] + "," + Title[j] + "之和不能为0");
                                     }
                                     #endregion
@@ -553,8 +553,8 @@ namespace CANEthernet_Flash_Tool
             }
             #endregion
             rowCount = sheet.LastRowNum;
-            List<string> RegisterStartAddress1 = new List<string>();
-            List<string> RegisterAmount1 = new List<string>();
+            List<string> TxCanIds = new List<string>();
+            List<string> RegisterAmounts = new List<string>();
             #region 取出表的所有内容赋给dt
             for (int i = (0 + 3); i <= rowCount; ++i)
             {
@@ -591,18 +591,18 @@ namespace CANEthernet_Flash_Tool
                         // row.
                         if (Title[j] == "Length（bit）")
                         {
-                            if (RegisterStartAddress1.Contains(dataRow["Tx_CANID"].ToString()))
+                            if (TxCanIds.Contains(dataRow["Tx_CANID"].ToString()))
                             {
-                                for (int k = 0; k < RegisterStartAddress1.Count; k++)
+                                for (int k = 0; k < TxCanIds.Count; k++)
                                 {
-                                    if (dataRow["Tx_CANID"].ToString() == RegisterStartAddress1[k] && dataRow["RegisterAmount"].ToString() == RegisterAmount1[k])
+                                    if (dataRow["Tx_CANID"].ToString() == TxCanIds[k] && dataRow["RegisterAmount"].ToString() == RegisterAmounts[k])
                                         if (dataRow["Start_Bit"].ToString() == dt.Rows[k]["Start_Bit"].ToString()
                                             && dataRow["Length（bit）"].ToString() == dt.Rows[k]["Length（bit）"].ToString())
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的RegisterAmount数据与第" + (k + 1 + 3) + "行的重复");
                                 }
                             }
-                            RegisterStartAddress1.Add(dataRow["Tx_CANID"].ToString());
-                            RegisterAmount1.Add(dataRow["RegisterAmount"].ToString());
+                            TxCanIds.Add(dataRow["Tx_CANID"].ToString());
+                            RegisterAmounts.Add(dataRow["RegisterAmount"].ToString());
                         }
                         #endregion
 
@@ -634,8 +634,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0rr = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0rr > 65535 || num0rr < -65535)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number > 65535 || number < -65535)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在-65535~65535");
                                 }
                                 break;
@@ -653,8 +653,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0Rr = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0Rr > 4294967295 || num0Rr < -4294967295)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number > 4294967295 || number < -4294967295)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在-4294967295~4294967295");
                                 }
                                 break;
@@ -692,8 +692,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0 = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0 < 0 || num0 > 1)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number < 0 || number > 1)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在0~1");
 
                                 }
@@ -745,8 +745,8 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0 = double.Parse(dataRow[Title[j]].ToString());
-                                    if (num0 < 0 || num0 > 64)
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
+                                    if (number < 0 || number > 64)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在0~64");
 
                                     #region 验证Start_Bit加Length需要在64以内
@@ -754,9 +754,9 @@ namespace CANEthernet_Flash_Tool
                                     // length must be between 1 and 64.
                                     if (Title[j].Contains("Length（bit）"))
                                     {
-                                        if (num0 + double.Parse(dataRow[Title[j - 1]].ToString()) > 64)
+                                        if (number + double.Parse(dataRow[Title[j - 1]].ToString()) > 64)
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j - 1] + "," + Title[j] + "之和必须在64以内");
-                                        if (num0 + double.Parse(dataRow[Title[j - 1]].ToString()) == 0)
+                                        if (number + double.Parse(dataRow[Title[j - 1]].ToString()) == 0)
                                             throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j - 1] + "," + Title[j] + "之和不能为0");
                                     }
                                     #endregion
@@ -773,9 +773,9 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0Rr = double.Parse(dataRow[Title[j]].ToString());
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
                                     // TxMethod may only be 0 or 1.
-                                    if (num0Rr != 0 && num0Rr != 1)
+                                    if (number != 0 && number != 1)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制为0或1");
                                 }
                                 break;
@@ -790,10 +790,10 @@ namespace CANEthernet_Flash_Tool
                                 }
                                 else
                                 {
-                                    double num0Rr = double.Parse(dataRow[Title[j]].ToString());
+                                    double number = double.Parse(dataRow[Title[j]].ToString());
                                     // The value is digits only, so this effectively caps CycleTime
                                     // at 65535.
-                                    if (num0Rr > 65535 || num0Rr < -65535)
+                                    if (number > 65535 || number < -65535)
                                         throw new Exception(sheet.SheetName + ":第" + (i + 1) + "行的" + Title[j] + "数据必须限制在-65535~65535");
                                 }
                                 break;
@@ -920,41 +920,41 @@ namespace CANEthernet_Flash_Tool
 
             foreach (DataRow dr in dt.Rows)
             {
-                DataRow dr_Rx = dt_Tx.NewRow();
-                dr_Rx["Modbus_RegisterStartAddress"] = dr["RegisterStartAddress"].ToString().Replace("0x", "").Replace(" ", "");
-                dr_Rx["Modbus_RegisterAmount"] = (short)Convert.ToUInt16(dr["RegisterAmount"].ToString().Replace("0x", "").Replace(" ", ""));
+                DataRow dr_Tx = dt_Tx.NewRow();
+                dr_Tx["Modbus_RegisterStartAddress"] = dr["RegisterStartAddress"].ToString().Replace("0x", "").Replace(" ", "");
+                dr_Tx["Modbus_RegisterAmount"] = (short)Convert.ToUInt16(dr["RegisterAmount"].ToString().Replace("0x", "").Replace(" ", ""));
 
                 float ff = Convert.ToSingle(dr["Factor"].ToString().Replace("0x", "").Replace(" ", ""));
                 float f0 = Convert.ToSingle(dr["Tx_Offset"].ToString().Replace("0x", "").Replace(" ", ""));
                 float f1 = Convert.ToSingle(dr["Ratiofactor"].ToString().Replace("0x", "").Replace(" ", ""))*10000;
                 float f2 = Convert.ToSingle(dr["Offset"].ToString().Replace("0x", "").Replace(" ", ""))*10000;
-                dr_Rx["Modbus_Ratiofactor"] = checked((int)f1);
-                dr_Rx["Modbus_Offset"] = checked((int)f2);
-                dr_Rx["Modbus_Minimum"] = (long)(Convert.ToSingle(dr["Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
-                dr_Rx["Modbus_Maximum"] = (long)(Convert.ToSingle(dr["Maximum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
-                dr_Rx["Tx_CAN_Channel"] = Convert.ToByte(dr["CAN_Channel"].ToString().Replace("0x", "").Replace(" ", ""));
-                dr_Rx["Tx_CANID"] = dr["Tx_CANID"].ToString().Replace("0x", "").Replace(" ", "");
-                dr_Rx["Tx_DATA0-7"] = Convert.ToInt64(dr["Data_Init"].ToString().Replace("0x", "").Replace(" ", ""), 16);
-                dr_Rx["Tx_Start_Bit"] = Convert.ToByte(dr["Start_Bit"].ToString().Replace("0x", "").Replace(" ", ""));
-                dr_Rx["Tx_Length"] = Convert.ToByte(dr["Length（bit）"].ToString().Replace("0x", "").Replace(" ", ""));
+                dr_Tx["Modbus_Ratiofactor"] = checked((int)f1);
+                dr_Tx["Modbus_Offset"] = checked((int)f2);
+                dr_Tx["Modbus_Minimum"] = (long)(Convert.ToSingle(dr["Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
+                dr_Tx["Modbus_Maximum"] = (long)(Convert.ToSingle(dr["Maximum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
+                dr_Tx["Tx_CAN_Channel"] = Convert.ToByte(dr["CAN_Channel"].ToString().Replace("0x", "").Replace(" ", ""));
+                dr_Tx["Tx_CANID"] = dr["Tx_CANID"].ToString().Replace("0x", "").Replace(" ", "");
+                dr_Tx["Tx_DATA0-7"] = Convert.ToInt64(dr["Data_Init"].ToString().Replace("0x", "").Replace(" ", ""), 16);
+                dr_Tx["Tx_Start_Bit"] = Convert.ToByte(dr["Start_Bit"].ToString().Replace("0x", "").Replace(" ", ""));
+                dr_Tx["Tx_Length"] = Convert.ToByte(dr["Length（bit）"].ToString().Replace("0x", "").Replace(" ", ""));
                 float rFF = ff * 10000;
-                dr_Rx["Tx_Factor"] = checked((int)rFF);
+                dr_Tx["Tx_Factor"] = checked((int)rFF);
                 float rF0 = f0 * 10000;
-                dr_Rx["Tx_Offset"] = checked((int)(rF0));
+                dr_Tx["Tx_Offset"] = checked((int)(rF0));
                 // The text is stored in an int column, so the DataTable converts it. Non-numeric
                 // text throws here.
-                dr_Rx["Tx_TxMethod"] = dr["TxMethod"].ToString().Replace("0x", "").Replace(" ", "");
-                dr_Rx["Tx_CycleTime"] = dr["CycleTime"].ToString().Replace("0x", "").Replace(" ", "");
-                dr_Rx["Tx_Minimum"] = (long)(Convert.ToSingle(dr["Tx_Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
-                dr_Rx["Tx_Maximum"] = (long)(Convert.ToSingle(dr["Tx_Maximum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
-                dt_Tx.Rows.Add(dr_Rx);
+                dr_Tx["Tx_TxMethod"] = dr["TxMethod"].ToString().Replace("0x", "").Replace(" ", "");
+                dr_Tx["Tx_CycleTime"] = dr["CycleTime"].ToString().Replace("0x", "").Replace(" ", "");
+                dr_Tx["Tx_Minimum"] = (long)(Convert.ToSingle(dr["Tx_Minimum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
+                dr_Tx["Tx_Maximum"] = (long)(Convert.ToSingle(dr["Tx_Maximum"].ToString().Replace("0x", "").Replace(" ", "")) * 10000);
+                dt_Tx.Rows.Add(dr_Tx);
             }
             return dt_Tx;
         }
 
         public string OutPutHexString(DataTable dt_RX, DataTable dt_TX)
         {
-            StringBuilder sb_RX = new StringBuilder();
+            StringBuilder sb_Body = new StringBuilder();
             StringBuilder sb = new StringBuilder();
 
             foreach (DataRow dr in dt_RX.Rows)
@@ -962,63 +962,63 @@ namespace CANEthernet_Flash_Tool
                 // The address is written as it stands. It must be exactly 4 hex digits, which the
                 // reader checks and CheckLen checks again; any other length would shift every
                 // later field in the record.
-                sb_RX.Append(dr["Modbus_RegisterStartAddress"].ToString());
+                sb_Body.Append(dr["Modbus_RegisterStartAddress"].ToString());
                 // Each field is written as fixed-width hex, two digits per byte, most significant
                 // digit first. Negative values come out in two's complement, for example an int of
                 // -12500 becomes "FFFFCF2C".
-                sb_RX.Append(Convert.ToInt16(dr["Modbus_RegisterAmount"]).ToString("X4"));
-                sb_RX.Append(Convert.ToByte(dr["Modbus_MStartBit"]).ToString("X2"));
-                sb_RX.Append(Convert.ToByte(dr["Modbus_Mlength"]).ToString("X2"));
+                sb_Body.Append(Convert.ToInt16(dr["Modbus_RegisterAmount"]).ToString("X4"));
+                sb_Body.Append(Convert.ToByte(dr["Modbus_MStartBit"]).ToString("X2"));
+                sb_Body.Append(Convert.ToByte(dr["Modbus_Mlength"]).ToString("X2"));
                 int reverse1 = Convert.ToInt32(dr["Modbus_Ratiofactor"]);
-                sb_RX.Append(reverse1.ToString("X8"));
+                sb_Body.Append(reverse1.ToString("X8"));
                 int reverse2 = Convert.ToInt32(dr["Modbus_Offset"]);
-                sb_RX.Append(reverse2.ToString("X8"));
-                sb_RX.Append(Convert.ToInt64(dr["Modbus_Minimum"]).ToString("X16"));
-                sb_RX.Append(Convert.ToInt64(dr["Modbus_Maximum"]).ToString("X16"));
-                sb_RX.Append(Convert.ToByte(dr["Rx_CAN_Channel"]).ToString("X2"));
+                sb_Body.Append(reverse2.ToString("X8"));
+                sb_Body.Append(Convert.ToInt64(dr["Modbus_Minimum"]).ToString("X16"));
+                sb_Body.Append(Convert.ToInt64(dr["Modbus_Maximum"]).ToString("X16"));
+                sb_Body.Append(Convert.ToByte(dr["Rx_CAN_Channel"]).ToString("X2"));
                 // The CAN ID is copied as text. The reader only accepts exactly 8 characters,
                 // which makes this a 4-byte field.
-                sb_RX.Append(dr["Rx_CANID"].ToString());
-                sb_RX.Append(Convert.ToByte(dr["Rx_MUX"]).ToString("X2"));
-                sb_RX.Append(Convert.ToInt16(dr["Rx_FLAG"]).ToString("X4"));
+                sb_Body.Append(dr["Rx_CANID"].ToString());
+                sb_Body.Append(Convert.ToByte(dr["Rx_MUX"]).ToString("X2"));
+                sb_Body.Append(Convert.ToInt16(dr["Rx_FLAG"]).ToString("X4"));
                 // Data_Init was parsed as base 16 into a long, so 16 digits hold the full 8 data
                 // bytes. A shorter input such as "FF" is written as "00000000000000FF".
-                sb_RX.Append(Convert.ToInt64(dr["Rx_DATA0-7"]).ToString("X16").PadLeft(16,'0'));
-                sb_RX.Append(Convert.ToByte(dr["Rx_Start_Bit"]).ToString("X2"));
-                sb_RX.Append(Convert.ToByte(dr["Rx_Length"]).ToString("X2"));
+                sb_Body.Append(Convert.ToInt64(dr["Rx_DATA0-7"]).ToString("X16").PadLeft(16,'0'));
+                sb_Body.Append(Convert.ToByte(dr["Rx_Start_Bit"]).ToString("X2"));
+                sb_Body.Append(Convert.ToByte(dr["Rx_Length"]).ToString("X2"));
                 int reverse4 = Convert.ToInt32(dr["Rx_Factor"]);
-                sb_RX.Append(reverse4.ToString("X8"));
+                sb_Body.Append(reverse4.ToString("X8"));
                 int reverse5 = Convert.ToInt32(dr["Rx_Offset"]);
-                sb_RX.Append(reverse5.ToString("X8"));
-                sb_RX.Append(Convert.ToInt64(dr["Rx_Minimum"]).ToString("X16"));
-                sb_RX.Append(Convert.ToInt64(dr["Rx_Maximum"]).ToString("X16"));
+                sb_Body.Append(reverse5.ToString("X8"));
+                sb_Body.Append(Convert.ToInt64(dr["Rx_Minimum"]).ToString("X16"));
+                sb_Body.Append(Convert.ToInt64(dr["Rx_Maximum"]).ToString("X16"));
             }
 
             // Tx records use the Tx field order, with no MStartBit/Mlength/MUX/FLAG. TxMethod (1
             // byte) and CycleTime (2 bytes) come after the offset fields.
             foreach (DataRow dr in dt_TX.Rows)
             {
-                sb_RX.Append(dr["Modbus_RegisterStartAddress"].ToString());
-                sb_RX.Append(Convert.ToInt16(dr["Modbus_RegisterAmount"]).ToString("X4"));
+                sb_Body.Append(dr["Modbus_RegisterStartAddress"].ToString());
+                sb_Body.Append(Convert.ToInt16(dr["Modbus_RegisterAmount"]).ToString("X4"));
                 int reverse1 = Convert.ToInt32(dr["Modbus_Ratiofactor"]);
-                sb_RX.Append(reverse1.ToString("X8"));
+                sb_Body.Append(reverse1.ToString("X8"));
                 int reverse2 = Convert.ToInt32(dr["Modbus_Offset"]);
-                sb_RX.Append(reverse2.ToString("X8"));
-                sb_RX.Append(Convert.ToInt64(dr["Modbus_Minimum"]).ToString("X16"));
-                sb_RX.Append(Convert.ToInt64(dr["Modbus_Maximum"]).ToString("X16"));
-                sb_RX.Append(Convert.ToByte(dr["Tx_CAN_Channel"]).ToString("X2"));
-                sb_RX.Append(dr["Tx_CANID"].ToString());
-                sb_RX.Append(Convert.ToInt64(dr["Tx_DATA0-7"]).ToString("X16").PadLeft(16, '0'));
-                sb_RX.Append(Convert.ToByte(dr["Tx_Start_Bit"]).ToString("X2"));
-                sb_RX.Append(Convert.ToByte(dr["Tx_Length"]).ToString("X2"));
+                sb_Body.Append(reverse2.ToString("X8"));
+                sb_Body.Append(Convert.ToInt64(dr["Modbus_Minimum"]).ToString("X16"));
+                sb_Body.Append(Convert.ToInt64(dr["Modbus_Maximum"]).ToString("X16"));
+                sb_Body.Append(Convert.ToByte(dr["Tx_CAN_Channel"]).ToString("X2"));
+                sb_Body.Append(dr["Tx_CANID"].ToString());
+                sb_Body.Append(Convert.ToInt64(dr["Tx_DATA0-7"]).ToString("X16").PadLeft(16, '0'));
+                sb_Body.Append(Convert.ToByte(dr["Tx_Start_Bit"]).ToString("X2"));
+                sb_Body.Append(Convert.ToByte(dr["Tx_Length"]).ToString("X2"));
                 int reverse4 = Convert.ToInt32(dr["Tx_Factor"]);
-                sb_RX.Append(reverse4.ToString("X8"));
+                sb_Body.Append(reverse4.ToString("X8"));
                 int reverse5 = Convert.ToInt32(dr["Tx_Offset"]);
-                sb_RX.Append(reverse5.ToString("X8"));
-                sb_RX.Append(Convert.ToByte(dr["Tx_TxMethod"]).ToString("X2"));
-                sb_RX.Append(Convert.ToUInt16(dr["Tx_CycleTime"]).ToString("X4"));
-                sb_RX.Append(Convert.ToInt64(dr["Tx_Minimum"]).ToString("X16"));
-                sb_RX.Append(Convert.ToInt64(dr["Tx_Maximum"]).ToString("X16"));
+                sb_Body.Append(reverse5.ToString("X8"));
+                sb_Body.Append(Convert.ToByte(dr["Tx_TxMethod"]).ToString("X2"));
+                sb_Body.Append(Convert.ToUInt16(dr["Tx_CycleTime"]).ToString("X4"));
+                sb_Body.Append(Convert.ToInt64(dr["Tx_Minimum"]).ToString("X16"));
+                sb_Body.Append(Convert.ToInt64(dr["Tx_Maximum"]).ToString("X16"));
             }
 
             // Header layout in hex text: "5A", the prefix held by mainForm.data, "0000", the Rx
@@ -1043,7 +1043,7 @@ namespace CANEthernet_Flash_Tool
             sb.Append((Tx_Length).ToString("X4"));
             // The CRC-16 covers the whole body, which is every Rx record followed by every Tx
             // record, in table row order. Reordering rows changes the checksum.
-            sb.Append(CRC16Calc(sb_RX.ToString()));
+            sb.Append(CRC16Calc(sb_Body.ToString()));
             sb.Append("00");
             sb.Append("000000000000");
             // The CRC-8 is taken over the header built so far, including the CRC-16 and the
@@ -1054,7 +1054,7 @@ namespace CANEthernet_Flash_Tool
 
             // The header comes first, then the body. The body starts with all Rx records back to
             // back and ends with all Tx records.
-            return sb.ToString() + sb_RX.ToString();
+            return sb.ToString() + sb_Body.ToString();
         }
 
         #region 将十六进制的字符串转化为十六进制的字节byte类型（文件内容为十六进制文本，用该方法转化）
