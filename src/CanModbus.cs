@@ -83,9 +83,9 @@ namespace CANEthernet_Flash_Tool
                         POIFSFileSystem pfs = new POIFSFileSystem(fs);
                         EncryptionInfo encInfo = new EncryptionInfo(pfs);
                         Decryptor dec = Decryptor.GetInstance(encInfo);
-                        bool passwordCorrect = dec.VerifyPassword(password);
+                        dec.VerifyPassword(password);
                         NPOI.Util.InputStream nis = dec.GetDataStream(pfs);
-                        workbook = (IWorkbook)new XSSFWorkbook(nis);
+                        workbook = new XSSFWorkbook(nis);
                     }
                     catch
                     {
@@ -105,9 +105,9 @@ namespace CANEthernet_Flash_Tool
                 return null;
             }
             #endregion
-            sheet = (ISheet)workbook.GetSheet("Modbus_CAN_Rx");
+            sheet = workbook.GetSheet("Modbus_CAN_Rx");
             // Row index 1, which is the second row of the sheet, holds the column headers.
-            SheetRow1 = (IRow)sheet.GetRow(1);//获得项目行
+            SheetRow1 = sheet.GetRow(1);//获得项目行
 
             // Each header is stored in the cell's position. Title.Contains only sees headers
             // already stored, because later entries are still null.
@@ -145,7 +145,7 @@ namespace CANEthernet_Flash_Tool
             #region 取出表的所有内容赋给dt
             // Data starts at row index 3, the fourth sheet row, just after the header row and the
             // row under it. Error messages use i + 1 to give the row number as seen in the sheet.
-            for (int i = (0 + 3); i <= rowCount; ++i)
+            for (int i = 3; i <= rowCount; ++i)
             {
                 #region 遍历第二列，若出现 空 则 终止循环
                 IRow row = sheet.GetRow(i);
@@ -505,9 +505,9 @@ namespace CANEthernet_Flash_Tool
                         POIFSFileSystem pfs = new POIFSFileSystem(fs);
                         EncryptionInfo encInfo = new EncryptionInfo(pfs);
                         Decryptor dec = Decryptor.GetInstance(encInfo);
-                        bool passwordCorrect = dec.VerifyPassword(password);
+                        dec.VerifyPassword(password);
                         NPOI.Util.InputStream nis = dec.GetDataStream(pfs);
-                        workbook = (IWorkbook)new XSSFWorkbook(nis);
+                        workbook = new XSSFWorkbook(nis);
                     }
                     catch
                     {
@@ -525,8 +525,8 @@ namespace CANEthernet_Flash_Tool
                 return null;
             }
             #endregion
-            sheet = (ISheet)workbook.GetSheet("Modbus_CAN_Tx");
-            SheetRow1 = (IRow)sheet.GetRow(1);//获得项目行
+            sheet = workbook.GetSheet("Modbus_CAN_Tx");
+            SheetRow1 = sheet.GetRow(1);//获得项目行
 
             Title = new string[SheetRow1.LastCellNum];
             #region 获得项目行，存到 Title中
@@ -556,7 +556,7 @@ namespace CANEthernet_Flash_Tool
             List<string> TxCanIds = new List<string>();
             List<string> RegisterAmounts = new List<string>();
             #region 取出表的所有内容赋给dt
-            for (int i = (0 + 3); i <= rowCount; ++i)
+            for (int i = 3; i <= rowCount; ++i)
             {
                 #region 遍历第二列，若出现 空 则 终止循环
                 IRow row = sheet.GetRow(i);
@@ -955,7 +955,6 @@ namespace CANEthernet_Flash_Tool
         public string OutPutHexString(DataTable dt_RX, DataTable dt_TX)
         {
             StringBuilder sb_Body = new StringBuilder();
-            StringBuilder sb = new StringBuilder();
 
             foreach (DataRow dr in dt_RX.Rows)
             {
@@ -969,10 +968,8 @@ namespace CANEthernet_Flash_Tool
                 sb_Body.Append(Convert.ToInt16(dr["Modbus_RegisterAmount"]).ToString("X4"));
                 sb_Body.Append(Convert.ToByte(dr["Modbus_MStartBit"]).ToString("X2"));
                 sb_Body.Append(Convert.ToByte(dr["Modbus_Mlength"]).ToString("X2"));
-                int reverse1 = Convert.ToInt32(dr["Modbus_Ratiofactor"]);
-                sb_Body.Append(reverse1.ToString("X8"));
-                int reverse2 = Convert.ToInt32(dr["Modbus_Offset"]);
-                sb_Body.Append(reverse2.ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Modbus_Ratiofactor"]).ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Modbus_Offset"]).ToString("X8"));
                 sb_Body.Append(Convert.ToInt64(dr["Modbus_Minimum"]).ToString("X16"));
                 sb_Body.Append(Convert.ToInt64(dr["Modbus_Maximum"]).ToString("X16"));
                 sb_Body.Append(Convert.ToByte(dr["Rx_CAN_Channel"]).ToString("X2"));
@@ -986,10 +983,8 @@ namespace CANEthernet_Flash_Tool
                 sb_Body.Append(Convert.ToInt64(dr["Rx_DATA0-7"]).ToString("X16").PadLeft(16,'0'));
                 sb_Body.Append(Convert.ToByte(dr["Rx_Start_Bit"]).ToString("X2"));
                 sb_Body.Append(Convert.ToByte(dr["Rx_Length"]).ToString("X2"));
-                int reverse4 = Convert.ToInt32(dr["Rx_Factor"]);
-                sb_Body.Append(reverse4.ToString("X8"));
-                int reverse5 = Convert.ToInt32(dr["Rx_Offset"]);
-                sb_Body.Append(reverse5.ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Rx_Factor"]).ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Rx_Offset"]).ToString("X8"));
                 sb_Body.Append(Convert.ToInt64(dr["Rx_Minimum"]).ToString("X16"));
                 sb_Body.Append(Convert.ToInt64(dr["Rx_Maximum"]).ToString("X16"));
             }
@@ -1000,10 +995,8 @@ namespace CANEthernet_Flash_Tool
             {
                 sb_Body.Append(dr["Modbus_RegisterStartAddress"].ToString());
                 sb_Body.Append(Convert.ToInt16(dr["Modbus_RegisterAmount"]).ToString("X4"));
-                int reverse1 = Convert.ToInt32(dr["Modbus_Ratiofactor"]);
-                sb_Body.Append(reverse1.ToString("X8"));
-                int reverse2 = Convert.ToInt32(dr["Modbus_Offset"]);
-                sb_Body.Append(reverse2.ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Modbus_Ratiofactor"]).ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Modbus_Offset"]).ToString("X8"));
                 sb_Body.Append(Convert.ToInt64(dr["Modbus_Minimum"]).ToString("X16"));
                 sb_Body.Append(Convert.ToInt64(dr["Modbus_Maximum"]).ToString("X16"));
                 sb_Body.Append(Convert.ToByte(dr["Tx_CAN_Channel"]).ToString("X2"));
@@ -1011,10 +1004,8 @@ namespace CANEthernet_Flash_Tool
                 sb_Body.Append(Convert.ToInt64(dr["Tx_DATA0-7"]).ToString("X16").PadLeft(16, '0'));
                 sb_Body.Append(Convert.ToByte(dr["Tx_Start_Bit"]).ToString("X2"));
                 sb_Body.Append(Convert.ToByte(dr["Tx_Length"]).ToString("X2"));
-                int reverse4 = Convert.ToInt32(dr["Tx_Factor"]);
-                sb_Body.Append(reverse4.ToString("X8"));
-                int reverse5 = Convert.ToInt32(dr["Tx_Offset"]);
-                sb_Body.Append(reverse5.ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Tx_Factor"]).ToString("X8"));
+                sb_Body.Append(Convert.ToInt32(dr["Tx_Offset"]).ToString("X8"));
                 sb_Body.Append(Convert.ToByte(dr["Tx_TxMethod"]).ToString("X2"));
                 sb_Body.Append(Convert.ToUInt16(dr["Tx_CycleTime"]).ToString("X4"));
                 sb_Body.Append(Convert.ToInt64(dr["Tx_Minimum"]).ToString("X16"));
@@ -1026,7 +1017,7 @@ namespace CANEthernet_Flash_Tool
             // count (4), the Tx record size (4), the body CRC-16 (4), "00" and twelve zeros, then
             // the CRC-8 over everything before it. The prefix must have an even number of hex
             // digits, because CRC8Calc reads the header in pairs.
-            sb = new StringBuilder(("5A" + mainForm.data + "0000"));
+            StringBuilder sb = new StringBuilder("5A" + mainForm.data + "0000");
 
 
             int rxcount = dt_RX.Rows.Count;
@@ -1049,8 +1040,7 @@ namespace CANEthernet_Flash_Tool
             // The CRC-8 is taken over the header built so far, including the CRC-16 and the
             // padding, and is appended last. Anything added to the header must go before this
             // line, or the check byte no longer matches.
-            string rsstr = sb.ToString();
-            sb.Append(CRC8Calc(rsstr));
+            sb.Append(CRC8Calc(sb.ToString()));
 
             // The header comes first, then the body. The body starts with all Rx records back to
             // back and ends with all Tx records.
@@ -1074,16 +1064,12 @@ namespace CANEthernet_Flash_Tool
 
             // Converts each pair of hex characters into one byte. A trailing odd character is
             // ignored, and a non-hex pair throws.
-            string a = "";
-
             byte[] b = new byte[hs.Length / 2];
 
             for (int i = 0; i < hs.Length / 2; i++)
             {
 
-                a = hs.Substring(i * 2, 2);
-
-                b[i] = Convert.ToByte(a, 16);
+                b[i] = Convert.ToByte(hs.Substring(i * 2, 2), 16);
 
             }
             return b;
@@ -1095,15 +1081,13 @@ namespace CANEthernet_Flash_Tool
         public string CRC16Calc(string data)
         {
             byte[] source = HexStringToByte(data);
-            int nlen = source.Length;
-            return (GetTranCRC16(source, nlen)).ToString("X4");
+            return GetTranCRC16(source, source.Length).ToString("X4");
         }
 
         private string CRC8Calc(string data)
         {
             byte[] source = HexStringToByte(data);
-            int nlen = source.Length;
-            return (GetTranCRC8(source, nlen)).ToString("X2");
+            return GetTranCRC8(source, source.Length).ToString("X2");
         }
 
         /// <summary>
@@ -1118,7 +1102,6 @@ namespace CANEthernet_Flash_Tool
             byte ptemp;
             UInt32 i = 0;
             UInt32 j = 0;
-            i = 0;
             while (i < len)     // len = 数据大小
             {
                 // 临时8位与
