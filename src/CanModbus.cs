@@ -1015,8 +1015,8 @@ namespace CANEthernet_Flash_Tool
             // Header layout in hex text: "5A", the prefix held by mainForm.data, "0000", the Rx
             // row count (8 digits), the Rx record size (4), the Rx total bytes (8), the Tx row
             // count (4), the Tx record size (4), the body CRC-16 (4), "00" and twelve zeros, then
-            // the CRC-8 over everything before it. The prefix must have an even number of hex
-            // digits, because CRC8Calc reads the header in pairs.
+            // the XOR check byte over everything before it. The prefix must have an even number of
+            // hex digits, because XorChecksumCalc reads the header in pairs.
             StringBuilder sb = new StringBuilder("5A" + mainForm.data + "0000");
 
 
@@ -1037,10 +1037,10 @@ namespace CANEthernet_Flash_Tool
             sb.Append(CRC16Calc(sb_Body.ToString()));
             sb.Append("00");
             sb.Append("000000000000");
-            // The CRC-8 is taken over the header built so far, including the CRC-16 and the
-            // padding, and is appended last. Anything added to the header must go before this
+            // The XOR check byte is taken over the header built so far, including the CRC-16 and
+            // the padding, and is appended last. Anything added to the header must go before this
             // line, or the check byte no longer matches.
-            sb.Append(CRC8Calc(sb.ToString()));
+            sb.Append(XorChecksumCalc(sb.ToString()));
 
             // The header comes first, then the body. The body starts with all Rx records back to
             // back and ends with all Tx records.
@@ -1084,10 +1084,10 @@ namespace CANEthernet_Flash_Tool
             return GetTranCRC16(source, source.Length).ToString("X4");
         }
 
-        private string CRC8Calc(string data)
+        private string XorChecksumCalc(string data)
         {
             byte[] source = HexStringToByte(data);
-            return GetTranCRC8(source, source.Length).ToString("X2");
+            return GetXorChecksum(source, source.Length).ToString("X2");
         }
 
         /// <summary>
@@ -1132,7 +1132,7 @@ namespace CANEthernet_Flash_Tool
         /// Longitudinal check byte: XOR of every byte in the buffer, starting from 0. An empty
         /// buffer yields 0. Example: bytes 5A 01 02 give 5A ^ 01 ^ 02 = 5B.
         /// </summary>
-        private byte GetTranCRC8(byte[] ptr, int len)
+        private byte GetXorChecksum(byte[] ptr, int len)
         {
             byte temp = 0;
             for (int i = 0; i < len; i++)

@@ -186,7 +186,7 @@ namespace CANEthernet_Flash_Tool
                     InsertMsg("准备第"+(i+1).ToString()+"段下载", LogLevel.Info);
                     // The expected reply is "76", the same sequence byte, and the XOR of this
                     // block's bytes.
-                    SendAndRead("36" + (seq % 0x100).ToString("x2") + strs[i], "76" + (seq % 0x100).ToString("x2") +GetTranCRC16(HexStringToByteArray(strs[i]), strs[i].Length / 2).ToString("x2"), "第" + (i + 1).ToString() + "段下载");
+                    SendAndRead("36" + (seq % 0x100).ToString("x2") + strs[i], "76" + (seq % 0x100).ToString("x2") +GetXorChecksum(HexStringToByteArray(strs[i]), strs[i].Length / 2).ToString("x2"), "第" + (i + 1).ToString() + "段下载");
                     // Progress is rounded to two decimals before scaling. For example, block 1 of
                     // 3 gives 0.33, which shows as 33%.
                     double value = Math.Round(((i + 1) * 1d / strs.Length), 2);
@@ -199,7 +199,7 @@ namespace CANEthernet_Flash_Tool
                 InsertMsg("准备下发校验", LogLevel.Info);
                 // The final checksum is the XOR of every byte in the package, written as two hex
                 // digits. The same value is expected back after "77".
-                SendAndRead("37" + GetTranCRC16(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2"), "77" + GetTranCRC16(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2"), "下发校验");
+                SendAndRead("37" + GetXorChecksum(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2"), "77" + GetXorChecksum(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2"), "下发校验");
                 result = true;
             }
             catch (Exception ex)
@@ -207,7 +207,7 @@ namespace CANEthernet_Flash_Tool
                 InsertMsg(ex.Message, LogLevel.Error);
                 // On any failure, a "37" request with the whole-package checksum is still sent as
                 // a plain host frame, without retry or reply check.
-                string st =  "37" + GetTranCRC16(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2");
+                string st =  "37" + GetXorChecksum(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2");
                 byte[] FrameData = CreateHostFrame(0x20,0xF0,(UInt16)(st.Length / 2),HexStringToByteArray(st));
                 InsertMsg("发送数据 : " + BitConverter.ToString(FrameData), LogLevel.Warn);
                 sp.Write(FrameData, 0, FrameData.Length);
@@ -309,10 +309,10 @@ namespace CANEthernet_Flash_Tool
                 canTpWork.ClrRecMsg();
                 // ToString("x2") gives lowercase hex. The expected reply uses ToUpper, which
                 // matches the uppercase hex that this path uses elsewhere, such as "X2" and "X8".
-                string GetChecksumString = GetTranCRC16(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2");
-                canTpWork.SendHexLinkStr(0, 0x709, "37" + GetChecksumString, 0x789, ref error, false);
+                string checksum = GetXorChecksum(HexStringToByteArray(SendData), SendData.Length / 2).ToString("x2");
+                canTpWork.SendHexLinkStr(0, 0x709, "37" + checksum, 0x789, ref error, false);
                 // The checksum reply gets a longer wait (10000 ms) than the data blocks.
-                receivedata = canTpWork.ReceiveHexLinkStr(0, 0x789, 10000, 0x709, "77" + GetChecksumString.ToUpper(), ref error, false);
+                receivedata = canTpWork.ReceiveHexLinkStr(0, 0x789, 10000, 0x709, "77" + checksum.ToUpper(), ref error, false);
                 if (receivedata == null)
                 {
                     throw new Exception("Verification failed.");
@@ -355,7 +355,7 @@ namespace CANEthernet_Flash_Tool
         /// <param name="ptr">要校验的数组首指针</param>
         /// <param name="len">校验长度</param>
         /// <returns>返回ushort</returns>
-        public static ushort GetTranCRC16(byte[] ptr, int len)
+        public static ushort GetXorChecksum(byte[] ptr, int len)
         {
             byte crc = 0x00;
             for (int k = 0; k < len; k++)
@@ -401,7 +401,7 @@ namespace CANEthernet_Flash_Tool
             // The frame is built by hand here instead of through CreateHostFrame. The layout is 0D
             // 05 20 F0, a length of 000B (11 data bytes), the data, then the XOR over the 14 bytes
             // from F0 to the end of the data, then 0D 0A.
-            byte[] FrameData = HexStringToByteArray("0d0520f0000b" + senddata + GetTranCRC16(HexStringToByteArray("f0000b" + senddata), 14).ToString("x2") + "0d0a");
+            byte[] FrameData = HexStringToByteArray("0d0520f0000b" + senddata + GetXorChecksum(HexStringToByteArray("f0000b" + senddata), 14).ToString("x2") + "0d0a");
             InsertMsg("Transmission length (including header and trailer): " + FrameData.Length.ToString(), LogLevel.Warn);
             for (int i = 0; i < 3; i++)
             {
