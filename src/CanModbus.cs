@@ -1012,12 +1012,12 @@ namespace CANEthernet_Flash_Tool
                 sb_Body.Append(Convert.ToInt64(dr["Tx_Maximum"]).ToString("X16"));
             }
 
-            // Header layout in hex text: "5A", the prefix held by mainForm.data, "0000", the Rx
+            // Header layout in hex text: "5A", the prefix mainForm.protocolVersion, "0000", the Rx
             // row count (8 digits), the Rx record size (4), the Rx total bytes (8), the Tx row
             // count (4), the Tx record size (4), the body CRC-16 (4), "00" and twelve zeros, then
             // the XOR check byte over everything before it. The prefix must have an even number of
             // hex digits, because XorChecksumCalc reads the header in pairs.
-            StringBuilder sb = new StringBuilder("5A" + mainForm.data + "0000");
+            StringBuilder sb = new StringBuilder("5A" + mainForm.protocolVersion + "0000");
 
 
             int rxcount = dt_RX.Rows.Count;

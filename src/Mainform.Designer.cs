@@ -317,7 +317,7 @@ namespace CANEthernet_Flash_Tool
             this.tb_ver.Size = new System.Drawing.Size(115, 21);
             this.tb_ver.TabIndex = 22;
             this.tb_ver.Text = "2";
-            this.tb_ver.TextChanged += new System.EventHandler(this.cb_data_SelectedIndexChanged);
+            this.tb_ver.TextChanged += new System.EventHandler(this.tb_ver_TextChanged);
             this.tb_ver.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.tb_ver_KeyPress);
             // 
             // lb_ConfigVersion

@@ -22,7 +22,7 @@ namespace CANEthernet_Flash_Tool
         string McuCom = string.Empty;
         string SendData = string.Empty;
         string begin = string.Empty;
-        public static string data = "00";
+        public static string protocolVersion = "00";
         int elapsedSeconds = 0;
         bool result = false;
         SerialPort sp = null;
@@ -53,7 +53,7 @@ namespace CANEthernet_Flash_Tool
         string receivedata = "";
 
         string configVersion = "";
-        string fileExit = "";
+        string fileName = "";
         #endregion
 
         public mainForm()
@@ -602,7 +602,7 @@ namespace CANEthernet_Flash_Tool
                 // 2 becomes "02".
                 if (int.Parse(tb_ver.Text) < 0xff && int.Parse(tb_ver.Text) > 0)
                 {
-                    data = int.Parse(tb_ver.Text).ToString("X2");
+                    protocolVersion = int.Parse(tb_ver.Text).ToString("X2");
                 }
                 else
                 {
@@ -615,13 +615,13 @@ namespace CANEthernet_Flash_Tool
                 file.Dispose();
                 if (file.ShowDialog() == DialogResult.OK)
                 {
-                    fileExit = Path.GetFileNameWithoutExtension(file.FileName);
+                    fileName = Path.GetFileNameWithoutExtension(file.FileName);
                     try
                     {
                         // The first 16 characters of the file name become the configuration
                         // version. A shorter name throws, and a fixed 16-character text is used
                         // instead, so configVersion is always filled after a pick.
-                        configVersion = StringToHexString(fileExit.Substring(0, 16), Encoding.Default);
+                        configVersion = StringToHexString(fileName.Substring(0, 16), Encoding.Default);
                     }
                     catch
                     {
@@ -785,9 +785,9 @@ namespace CANEthernet_Flash_Tool
             }
         }
 
-        private void cb_data_SelectedIndexChanged(object sender, EventArgs e)
+        private void tb_ver_TextChanged(object sender, EventArgs e)
         {
-            data = (tb_ver.Text);
+            protocolVersion = tb_ver.Text;
         }
 
         /// <summary>

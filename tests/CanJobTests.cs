@@ -38,7 +38,7 @@ namespace CANEthernet_Flash_Tool.Tests
         /// </summary>
         private void Load(string version)
         {
-            mainForm.data = "02";
+            mainForm.protocolVersion = "02";
             Get<RichTextBox>("rtb_SendData").Text = Table.Package(new Table().Save(".xls"));
             object hex = typeof(mainForm).GetMethod("StringToHexString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { version, Encoding.Default });
             typeof(mainForm).GetField("configVersion", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, hex);

@@ -18,7 +18,7 @@ namespace CANEthernet_Flash_Tool.Tests
         [Fact]
         public void LoadTurnsBothSheetsIntoThePackage()
         {
-            mainForm.data = "02";
+            mainForm.protocolVersion = "02";
             string hex = Table.Package(new Table().Save(".xls"));
             byte[] bytes = Bytes(hex);
 
@@ -88,7 +88,7 @@ namespace CANEthernet_Flash_Tool.Tests
         [Fact]
         public void XlsxLoadsOnlyWhenEncryptedWithThePassword()
         {
-            mainForm.data = "02";
+            mainForm.protocolVersion = "02";
             Assert.Equal(Table.Package(new Table().Save(".xls")), Table.Package(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "ModbusConfigV101.xlsx")));
 
             string plain = new Table().Save(".xlsx");
