@@ -277,8 +277,7 @@ namespace CANEthernet_Flash_Tool
                 for (int i = 0; i < strs.Length; i++)
                 {
                     InsertMsg("Preparation No." + (i + 1).ToString() + " Segment download", LogLevel.Info);
-                    string seqstring = "";
-                    seqstring = (seq % 0x100).ToString("X2");
+                    string seqstring = (seq % 0x100).ToString("X2");
                     // Each block is tried up to three times with a 3000 ms wait. It fails only
                     // when the third attempt gets no reply that starts with "76" and the sequence
                     // byte.
@@ -491,7 +490,7 @@ namespace CANEthernet_Flash_Tool
             s = s.Replace("   ", " ");
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 
@@ -649,8 +648,8 @@ namespace CANEthernet_Flash_Tool
 
                     // Both sheets must have rows, and CheckLen must pass, before the package text
                     // and its byte count are shown.
-                    System.Data.DataTable dt = canModbus.ExcelToDataTable1(file.FileName, "336699");
-                    System.Data.DataTable dt1 = canModbus.ExcelToDataTable2(file.FileName, "336699");
+                    DataTable dt = canModbus.ExcelToDataTable1(file.FileName, "336699");
+                    DataTable dt1 = canModbus.ExcelToDataTable2(file.FileName, "336699");
 
                     if (dt.Rows.Count > 0 && dt1.Rows.Count > 0)
                     {
@@ -798,7 +797,7 @@ namespace CANEthernet_Flash_Tool
         {
             if (btn_can.ForeColor == Color.Red)
             {
-                canTpWork = new CanTp.CanTpWork();
+                canTpWork = new CanTpWork();
                 if (canTpWork.OpenDev(0))
                 {
                     if (cb_canbaudrate.Text.Contains("500"))
@@ -863,7 +862,7 @@ namespace CANEthernet_Flash_Tool
             string newFileName = file.SafeFileName;
             // A table that already lies in the working directory is its own copy.
             if (!InWorkingDirectory(file))
-                System.IO.File.Copy(file.FileName, newFileName, true);
+                File.Copy(file.FileName, newFileName, true);
             string path = "";
             if (file.SafeFileName.Contains("xlsx"))
             {
@@ -873,11 +872,11 @@ namespace CANEthernet_Flash_Tool
             {
                 path = "exl.bat";
             }
-            System.Diagnostics.Process process = new System.Diagnostics.Process();
-            System.IO.FileInfo info = new System.IO.FileInfo(path);
+            Process process = new Process();
+            FileInfo info = new FileInfo(path);
             process.StartInfo.WorkingDirectory = info.Directory.FullName;
             process.StartInfo.FileName = path;                                    //指定路径
-            process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
             process.WaitForExit();
