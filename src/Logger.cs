@@ -18,7 +18,7 @@ namespace CANEthernet_Flash_Tool
         /// Static, so every Logger instance shares these paths; constructing any Logger() re-points
         /// the tool and error logs for all callers, including the singleton.
         /// </summary>
-        private static string ErrologFilePath;
+        private static string ErrorLogFilePath;
         /// <summary>
         /// Static as well: a new Logger(sn) redirects WriteMesLog on every existing instance to the
         /// latest serial number's file.
@@ -38,7 +38,7 @@ namespace CANEthernet_Flash_Tool
             // The date in these names is that of the constructor's day; WriteLog and
             // WriteErrorLog write to the file of the day they run, e.g. 20240101.log.
             logFilePath = Path.Combine(optPath, DateTime.Now.ToString("yyyyMMdd") + ".log");
-            ErrologFilePath = Path.Combine(optPath, "Error" + DateTime.Now.ToString("yyyyMMdd") + ".log");
+            ErrorLogFilePath = Path.Combine(optPath, "Error" + DateTime.Now.ToString("yyyyMMdd") + ".log");
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace CANEthernet_Flash_Tool
         {
             try
             {
-                using (StreamWriter vw = new StreamWriter(Path.Combine(Path.GetDirectoryName(ErrologFilePath), "Error" + DateTime.Now.ToString("yyyyMMdd") + ".log"), true))
+                using (StreamWriter vw = new StreamWriter(Path.Combine(Path.GetDirectoryName(ErrorLogFilePath), "Error" + DateTime.Now.ToString("yyyyMMdd") + ".log"), true))
                 {
                     vw.WriteLine(DateTime.Now.ToString() + " " + level + " " + logMsg);
                 }
